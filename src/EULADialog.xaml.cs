@@ -133,7 +133,7 @@ namespace SolmeRio
         private void Hyperlink_Click(object sender, RoutedEventArgs e)
         {
             // The link target comes from NavigateUri and opens in the default browser.
-            Process.Start(new ProcessStartInfo((sender as Hyperlink).NavigateUri.AbsoluteUri));
+            Process.Start(new ProcessStartInfo((sender as Hyperlink).NavigateUri.AbsoluteUri) { UseShellExecute = true });
         }
         /// <summary>
         /// Prefixes each message with the class name so lines from different windows can be told
