@@ -271,8 +271,8 @@ namespace SolmeRio
                                 using (var streamWriter = new StreamWriter(iniFilePath))
                                 {
                                     Thread.Sleep(500);
-                                    Util.IniFile.WriteIniFile(iniFilePath, "Info", "Url", Assistant_url);
                                 }
+                                Util.IniFile.WriteIniFile(iniFilePath, "Info", "Url", Assistant_url);
                             }
                             else
                             {
