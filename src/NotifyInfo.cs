@@ -26,18 +26,22 @@ namespace SolmeRio
         private string iniFilePath = @"C:\ProgramData\BRIVERIA\SolmeRio\setup.ini";
         private string supportTempPath = @"C:\ProgramData\BRIVERIA\SolmeRio\SupportTemp";
         private string availableUpdateCount;
+        // Kept for the whole run: the named mutex marks the running instance only while a handle
+        // to it is open.
+        private Mutex mutex;
 
         public void Notify(string forcelang)
         {
             log("Start " + MethodBase.GetCurrentMethod().Name);
             bool mutexCreated;
-            var mutex = new Mutex(true, "SolmeRioUI", out mutexCreated);
+            mutex = new Mutex(true, "SolmeRioUI", out mutexCreated);
             log("Set Mutex");
             Util.MultiLang.SetLanguageDictionary(null, forcelang); // here set language
             if (!mutexCreated)
             {
                 log("Another instance is already running.");
                 Application.Current.Shutdown();
+                return;
             }
             else
             {
@@ -148,7 +152,9 @@ namespace SolmeRio
             _notifyIcon.ContextMenuStrip.Items.Add(new System.Windows.Forms.ToolStripSeparator());
             _notifyIcon.ContextMenuStrip.Items.Add((string)Application.Current.Resources["Notify_Quit"], null, ExitApplication);
 
-            Task.Run(() => TaskPipeFunction());
+            // Started on the UI thread, so each await resumes there and the pipe messages change
+            // the tray icon, timers and fields on the thread that owns them.
+            _ = TaskPipeFunction();
 
             _notifyIcon.DoubleClick += ShowWindow;
             log("DoubleClick set event");
@@ -229,13 +235,18 @@ namespace SolmeRio
                     log("[" + MethodBase.GetCurrentMethod().Name + "] Received: " + json);
 
                     string feedback = "OK";
-                    string[] components = json.Split('_');
+                    string[] components = json.Split('_', 2);
                     if (components.Length > 1)
                     {
                         if (components[0] == "NotifyTimer")
                         {
                             try
                             {
+                                if (_timer == null)
+                                {
+                                    _timer = new DispatcherTimer();
+                                    _timer.Tick += Timer_Tick;
+                                }
                                 if (components[1] != "Never")
                                 {
                                     if (Int32.Parse(components[1]) > 2147483)
