@@ -155,7 +155,7 @@ namespace LogsSpace
 			try
 			{
 				return Directory.GetFiles(directory)
-					.Where(file => Path.GetFileName(file).Contains(searchSubstring))
+					.Where(file => Path.GetFileName(file).StartsWith(searchSubstring))
 					.ToList();
 			}
 			catch (Exception ex)

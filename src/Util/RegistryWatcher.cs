@@ -65,8 +65,7 @@ namespace SolmeRio.Util
                         if (WaitForChange(key))
                         {
                             // 讀取新值
-                            object newValue = baseKey.OpenSubKey(keyPath)?
-                                .GetValue(valueName);
+                            object newValue = key.GetValue(valueName);
 
                             // 2) 呼叫 callback，通知外面有變更
                             onChanged?.Invoke(newValue);

@@ -13,7 +13,7 @@ namespace SolmeRio.Util
     {
         public string UsingNamePipe(string strmode, string pipename)
         {
-            NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", pipename, PipeDirection.InOut, PipeOptions.None, TokenImpersonationLevel.Impersonation);
+            using NamedPipeClientStream pipeClient = new NamedPipeClientStream(".", pipename, PipeDirection.InOut, PipeOptions.None, TokenImpersonationLevel.Impersonation);
 
             Console.WriteLine("Connecting to server...\n");
             pipeClient.Connect();
