@@ -90,7 +90,7 @@ namespace SolmeRio
             {
                 if (Int32.Parse(getUpdateTimer) > 2147483)
                 {
-                    _updateTimer.Interval = TimeSpan.FromMilliseconds(2147483647);
+                    _updateTimer.Interval = TimeSpan.FromMilliseconds(Int32.MaxValue);
                 }
                 else
                 {
@@ -100,7 +100,7 @@ namespace SolmeRio
             else
             {
                 _notifyIcon.Icon = new Icon(Application.GetResourceStream(new Uri("pack://application:,,,/BRIVERIA DriverHub;component/Image/48_news.ico")).Stream);
-                _updateTimer.Interval = TimeSpan.FromMilliseconds(2147483647);
+                _updateTimer.Interval = TimeSpan.FromMilliseconds(Int32.MaxValue);
 
             }
             _updateTimer.Tick += UpdateTimer_Tick;
@@ -129,7 +129,7 @@ namespace SolmeRio
                 {
                     if (Int32.Parse(TimeGiveNotify) > 2147483)
                     {
-                        _timer.Interval = TimeSpan.FromMilliseconds(2147483647);
+                        _timer.Interval = TimeSpan.FromMilliseconds(Int32.MaxValue);
                     }
                     else
                     {
@@ -138,7 +138,7 @@ namespace SolmeRio
                 }
                 else
                 {
-                    _timer.Interval = TimeSpan.FromMilliseconds(2147483647);
+                    _timer.Interval = TimeSpan.FromMilliseconds(Int32.MaxValue);
                 }
                 _timer.Tick += Timer_Tick;
                 _timer.Start();
@@ -160,7 +160,7 @@ namespace SolmeRio
             log("DoubleClick set event");
 
             toastContent.AddArgument("action", "openUrl");
-            global::Microsoft.Toolkit.Uwp.Notifications.ToastNotificationManagerCompat.OnActivated += toastArgs =>
+            ToastNotificationManagerCompat.OnActivated += toastArgs =>
             {
                 ToastArguments args = ToastArguments.Parse(toastArgs.Argument);
 
@@ -251,7 +251,7 @@ namespace SolmeRio
                                 {
                                     if (Int32.Parse(components[1]) > 2147483)
                                     {
-                                        _timer.Interval = TimeSpan.FromMilliseconds(2147483647);
+                                        _timer.Interval = TimeSpan.FromMilliseconds(Int32.MaxValue);
                                     }
                                     else
                                     {
@@ -261,8 +261,8 @@ namespace SolmeRio
                                 }
                                 else
                                 {
-                                    _timer.Interval = TimeSpan.FromMilliseconds(2147483647);
-                                    log("Change Timer to Never." + TimeSpan.FromMilliseconds(2147483647));
+                                    _timer.Interval = TimeSpan.FromMilliseconds(Int32.MaxValue);
+                                    log("Change Timer to Never." + TimeSpan.FromMilliseconds(Int32.MaxValue));
                                 }
                                 _timer.Start();
 
