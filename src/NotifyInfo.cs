@@ -107,8 +107,7 @@ namespace SolmeRio
             _updateTimer.Start();
             log("Start Update Timer");
 
-            string TextAvilableUpdate = mPipe.UsingNamePipe("NotifyInfo_GetAvailalbeUpate", "SolmeRio");
-            availableUpdateCount = TextAvilableUpdate;
+            availableUpdateCount = mPipe.UsingNamePipe("NotifyInfo_GetAvailalbeUpate", "SolmeRio");
             log(availableUpdateCount);
             _notifyIcon.Text = "BRIVERIA DriverHub" + (availableUpdateCount != "0" ? " \n" + string.Format((string)Application.Current.Resources["Notify_Available_Update_Count"], availableUpdateCount) : null);
             if (availableUpdateCount != "0")
@@ -231,11 +230,11 @@ namespace SolmeRio
                     if (bytesRead <= 0)
                         break;
 
-                    string json = Encoding.UTF8.GetString(buffer, 0, bytesRead);
-                    log("[" + MethodBase.GetCurrentMethod().Name + "] Received: " + json);
+                    string message = Encoding.UTF8.GetString(buffer, 0, bytesRead);
+                    log("[" + MethodBase.GetCurrentMethod().Name + "] Received: " + message);
 
                     string feedback = "OK";
-                    string[] components = json.Split('_', 2);
+                    string[] components = message.Split('_', 2);
                     if (components.Length > 1)
                     {
                         if (components[0] == "NotifyTimer")
@@ -423,8 +422,7 @@ namespace SolmeRio
                 log("ADU.exe is not existed");
                 RestartAsAdministrator();
             }
-            string checkAvailalbeUpate = mPipe.UsingNamePipe("NotifyInfo_CheckAvailalbeUpate", "SolmeRio");
-            availableUpdateCount = checkAvailalbeUpate;
+            availableUpdateCount = mPipe.UsingNamePipe("NotifyInfo_CheckAvailalbeUpate", "SolmeRio");
             log(availableUpdateCount);
             _notifyIcon.Text = "BRIVERIA DriverHub" + (availableUpdateCount != "0" ? " \n" + string.Format((string)Application.Current.Resources["Notify_Available_Update_Count"], availableUpdateCount) : null);
             if (availableUpdateCount == "0")
